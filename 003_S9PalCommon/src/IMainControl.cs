@@ -1,0 +1,7 @@
+namespace S9PalCommon
+{
+	public interface IMainControl
+	{
+		string DisplayTitle { get; }
+	}
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Windows.Forms;
+using System.IO;
+
+namespace S9PalCommon
+{
+	public abstract class Syncer : Worker
+	{
+		private static DriveInfo drive;
+
+		#region Static Functions
+		public static DriveInfo Drive
+		{
+			get
+			{
+				return drive;
+			}
+			set
+			{
+				drive = value;
+			}
+		}
+
+		public static void UpdateDrive()
+		{
+			foreach (string allDrives in Environment.GetLogicalDrives())
+			{
+				DriveInfo d = new DriveInfo(allDrives);
+				FileInfo fi = new FileInfo(d.RootDirectory + "DID.bin");
+				if (fi.Exists)
+				{
+					Drive = d;
+					return;
+				}
+			}
+
+			Drive = null;
+		}
+		#endregion
+
+		protected override void WorkThreadMethod()
+		{
+			try
+			{
+				OnStart();
+
+				if (this.Status == WorkerStatus.Active)
+					this.Status = WorkerStatus.Finished;
+			}
+			catch (DirectoryNotFoundException ex)
+			{
+				UpdateDrive();
+
+				if (Drive == null)
+				{
+					Status = WorkerStatus.Stopped;
+				}
+				else
+				{
+					Global.Logger.Fatal(ex.ToString());
+					MessageBox.Show(ex.Message.ToString(), ex.GetType().ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+					throw ex;
+				}
+			}
+			catch (FileNotFoundException ex)
+			{
+				UpdateDrive();
+
+				if (Drive == null)
+				{
+					Status = WorkerStatus.Stopped;
+				}
+				else
+				{
+					Global.Logger.Fatal(ex.ToString());
+					MessageBox.Show(ex.Message.ToString(), ex.GetType().ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+					throw ex;
+				}
+			}
+			catch (Exception ex)
+			{
+				Global.Logger.Fatal(ex.ToString());
+				MessageBox.Show(ex.Message.ToString(), ex.GetType().ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+				throw ex;
+			}
+		}
+	}
+}
