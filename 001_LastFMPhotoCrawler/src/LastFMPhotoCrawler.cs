@@ -87,12 +87,12 @@ namespace LastFMPhotoCrawler
                 PullPhotosByArtist(artist, Global.Settings.PhotosToDownloadPerPass, Global.Settings.MaxPhotosPerArtist);
                 S9PalCommon.Global.ArtistLibrary.SaveLibrary(); // make sure download status for this artist is saved to library
                 
-                if (Status == WorkerStatus.StopPending)
+                if (Status == WorkerStatus.Stopping)
                 {
                     Status = WorkerStatus.Stopped;
                     return;
                 }
-                else if (Status == WorkerStatus.PausePending)
+                else if (Status == WorkerStatus.Pausing)
                 {
                     Global.Settings.ResumeArtist = artistSortedList.ElementAt(artistNumber).Value;
                     Global.Settings.SaveSettings();
@@ -101,7 +101,7 @@ namespace LastFMPhotoCrawler
                 }
             }
 
-            Status = WorkerStatus.Completed;
+            Status = WorkerStatus.Finished;
         }
 
         // Downloads photos for single selected artist.
@@ -109,8 +109,8 @@ namespace LastFMPhotoCrawler
         {
             ItemCount = Global.Settings.PhotosToDownloadPerPass;
             PullPhotosByArtist(singleArtist, Global.Settings.PhotosToDownloadPerPass, Global.Settings.MaxPhotosPerArtist);
-            if (Status == WorkerStatus.StopPending ||
-                    Status == WorkerStatus.PausePending)
+            if (Status == WorkerStatus.Stopping ||
+                    Status == WorkerStatus.Pausing)
                     Status = WorkerStatus.Stopped;
         }
 
@@ -126,7 +126,7 @@ namespace LastFMPhotoCrawler
             int page = 1;
             while (artistPhotoPageLinks.Count < numberOfNewPhotos && !endOfList)
             {
-                if (Status == WorkerStatus.StopPending || Status == WorkerStatus.PausePending)
+                if (Status == WorkerStatus.Stopping || Status == WorkerStatus.Pausing)
                 {
                     break;
                 }
@@ -212,10 +212,10 @@ namespace LastFMPhotoCrawler
 
             for (int i = 0; i < artistPhotoPageLinks.Count; i++)
             {
-                if (Status == WorkerStatus.StopPending)
+                if (Status == WorkerStatus.Stopping)
                     break;
 
-                if (Status == WorkerStatus.PausePending)
+                if (Status == WorkerStatus.Pausing)
                     return;
                 
                 ArtistPhoto artistPhoto = new ArtistPhoto();
@@ -237,9 +237,9 @@ namespace LastFMPhotoCrawler
                 string ext = location.Substring(location.LastIndexOf("."));
                 if (ext.CompareTo(".jpg") == 0 || ext.CompareTo(".jpeg") == 0)
                 {
-                    string artistDirectory = S9PalCommon.Global.ArtistLibrary.LibraryDirectory + "\\" +
+                    string artistDirectory = S9PalCommon.Global.ArtistLibrary.LibraryDirectory + Path.DirectorySeparatorChar +
                         Helper.RemoveInvalidFileNameCharacters(artist.Name);
-                    string destination = artistDirectory + "\\" + sourceFileName + ".jpg";
+                    string destination = artistDirectory + Path.DirectorySeparatorChar + sourceFileName + ".jpg";
 
                     artistPhoto.SourceFileID = sourceFileName;
                     artistPhoto.LocalFileName = sourceFileName + ".jpg";
@@ -249,6 +249,7 @@ namespace LastFMPhotoCrawler
 
                     WebClient webClient = new WebClient();
                     webClient.DownloadFileAsync(new Uri(location), destination);
+                    artist.Photos.Add(artistPhoto);
                 }
                 else if (ext.CompareTo(".png") == 0 || ext.CompareTo(".gif") == 0)
                 {
@@ -259,6 +260,7 @@ namespace LastFMPhotoCrawler
                     WebClient webClient = new WebClient();
                     webClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(this.webClient_DownloadDataCompleted);
                     webClient.DownloadDataAsync(new Uri(location), photoBeingDownloadedToken);
+                    artist.Photos.Add(artistPhoto);
                 }
 
                 Thread.Sleep(Global.Settings.HTTPSleepTime);
@@ -274,6 +276,7 @@ namespace LastFMPhotoCrawler
             Stream stream = response.GetResponseStream();
             StreamReader reader = new StreamReader(stream);
             string html = reader.ReadToEnd();
+            response.Close();
             return html;
         }
 
@@ -339,9 +342,9 @@ namespace LastFMPhotoCrawler
             if (e.Cancelled == false && e.Error == null)
             {
                 PhotoBeingDownloadedToken token = (PhotoBeingDownloadedToken)e.UserState;
-                string artistDirectory = S9PalCommon.Global.ArtistLibrary.LibraryDirectory + "\\" +
+                string artistDirectory = S9PalCommon.Global.ArtistLibrary.LibraryDirectory + Path.DirectorySeparatorChar +
                         Helper.RemoveInvalidFileNameCharacters(token.artistName);
-                string destination = artistDirectory + "\\" + token.artistPhoto.LocalFileName;
+                string destination = artistDirectory + Path.DirectorySeparatorChar + token.artistPhoto.LocalFileName;
                 MemoryStream ms = new MemoryStream(e.Result);
                 Image image = new Bitmap(ms);
 

@@ -57,7 +57,7 @@ namespace LastFMPhotoCrawler
         public void Dispose()
         {
             // stop crawler and wait for it to exit
-            if (crawler.Status == WorkerStatus.Running)
+            if (crawler.Status == WorkerStatus.Active)
             {
                 crawler.Pause();
                 while (crawler.Status != WorkerStatus.Paused)
@@ -65,7 +65,7 @@ namespace LastFMPhotoCrawler
             }
 
             // stop syncer and wait for it to exit
-            if (artistPhotoSyncer.Status == WorkerStatus.Running)
+            if (artistPhotoSyncer.Status == WorkerStatus.Active)
             {
                 artistPhotoSyncer.Stop();
                 while (artistPhotoSyncer.Status != WorkerStatus.Stopped)

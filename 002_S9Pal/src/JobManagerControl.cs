@@ -244,7 +244,7 @@ namespace S9Pal
 			{
 				var worker = jobs[CurrentDisplayedJob].Worker;
 				// Only running or paused workers react; any other status is ignored.
-				if (worker.Status == WorkerStatus.Running)
+				if (worker.Status == WorkerStatus.Active)
 				{
 					worker.Pause();
 				}
@@ -303,7 +303,7 @@ namespace S9Pal
 			if (CurrentDisplayedJob >= 0)
 			{
 				var worker = jobs[CurrentDisplayedJob].Worker;
-				if (worker.Status == WorkerStatus.Running)
+				if (worker.Status == WorkerStatus.Active)
 				{
 					worker.Stop();
 				}
@@ -334,12 +334,12 @@ namespace S9Pal
 		{
 			Worker invokingWorker = (Worker)sender;
 			UpdatePauseResumePictureBox();
-			if (invokingWorker.Status == WorkerStatus.Canceling)
+			if (invokingWorker.Status == WorkerStatus.Stopping)
 			{
 				JobViewerControl job = GetJobByWorker(invokingWorker);
 				BeginInvoke(new RemoveJobDelegate(RemoveJob), job);
 			}
-			else if (invokingWorker.Status == WorkerStatus.Completed)
+			else if (invokingWorker.Status == WorkerStatus.Finished)
 			{
 				JobViewerControl job = GetJobByWorker(invokingWorker);
 				System.Threading.Thread.Sleep(c_FinishedJobRemoveDelay);
@@ -449,8 +449,6 @@ namespace S9Pal
 			this.Controls.Add(this.nextPictureBox);
 			this.Controls.Add(this.previousPictureBox);
 			this.Margin = new System.Windows.Forms.Padding(0);
-			this.MaximumSize = new System.Drawing.Size(440, 45);
-			this.MinimumSize = new System.Drawing.Size(440, 45);
 			this.Name = "JobManagerControl";
 			this.Size = new System.Drawing.Size(440, 45);
 			((System.ComponentModel.ISupportInitialize)(this.stopPictureBox)).EndInit();

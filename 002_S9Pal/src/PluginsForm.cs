@@ -84,11 +84,10 @@ namespace S9Pal
 			// 
 			// pluginInfoLabel
 			// 
-			this.pluginInfoLabel.AutoSize = true;
 			this.pluginInfoLabel.Location = new System.Drawing.Point(291, 18);
 			this.pluginInfoLabel.MaximumSize = new System.Drawing.Size(200, 0);
 			this.pluginInfoLabel.Name = "pluginInfoLabel";
-			this.pluginInfoLabel.Size = new System.Drawing.Size(0, 13);
+			this.pluginInfoLabel.Size = new System.Drawing.Size(200, 290);
 			this.pluginInfoLabel.TabIndex = 4;
 			// 
 			// pluginTreeView

@@ -16,6 +16,8 @@ namespace S9Pal
 		{
 			try
 			{
+				log4net.Config.XmlConfigurator.Configure();
+
 				// A second launch finds the named mutex already owned, gets createdNew false and
 				// exits without a window; KeepAlive keeps the mutex held until Run returns.
 				Mutex mutex = new Mutex(true, "S9Pal", out bool createdNew);

@@ -8,8 +8,8 @@ namespace S9PalCommon
 	public sealed class Global
 	{
 		private static readonly ILog logger = LogManager.GetLogger(typeof(Global));
-		private static readonly string pluginsDirectoryPath = AppDomain.CurrentDomain.BaseDirectory + "Plugins\\";
-		private static readonly string settingsDirectoryPath = AppDomain.CurrentDomain.BaseDirectory + "Settings\\";
+		private static readonly string pluginsDirectoryPath = AppDomain.CurrentDomain.BaseDirectory + "Plugins" + Path.DirectorySeparatorChar;
+		private static readonly string settingsDirectoryPath = AppDomain.CurrentDomain.BaseDirectory + "Settings" + Path.DirectorySeparatorChar;
 		private static Library artistLibrary;
 		private static Artist selectedArtist = null;
 

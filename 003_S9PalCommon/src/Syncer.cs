@@ -26,7 +26,7 @@ namespace S9PalCommon
 			foreach (string allDrives in Environment.GetLogicalDrives())
 			{
 				DriveInfo d = new DriveInfo(allDrives);
-				FileInfo fi = new FileInfo(d.RootDirectory + "DID.bin");
+				FileInfo fi = new FileInfo(Path.Combine(d.RootDirectory.FullName, "DID.bin"));
 				if (fi.Exists)
 				{
 					Drive = d;
@@ -76,6 +76,11 @@ namespace S9PalCommon
 					MessageBox.Show(ex.Message.ToString(), ex.GetType().ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
 					throw ex;
 				}
+			}
+			catch (System.Threading.ThreadAbortException)
+			{
+				// Mono aborts background threads when the program ends; that is no error to show.
+				throw;
 			}
 			catch (Exception ex)
 			{

@@ -187,6 +187,11 @@ namespace S9PalCommon
 				if (this.Status == WorkerStatus.Active)
 					this.Status = WorkerStatus.Finished;
 			}
+			catch (ThreadAbortException)
+			{
+				// Mono aborts background threads when the program ends; that is no error to show.
+				throw;
+			}
 			catch (Exception ex)
 			{
 				Global.Logger.Fatal(ex.ToString());

@@ -196,7 +196,7 @@ namespace S9PalCommon.ArtistLibrary
 
 				if (directoryName.CompareTo(previousDirectoryName) != 0)
 				{
-					ImportAlbumArtFromDirectory(files[count].Remove(files[count].LastIndexOf('\\')), c_albumArtFileNames, dirArtist, dirAlbum);
+					ImportAlbumArtFromDirectory(files[count].Remove(files[count].LastIndexOf(Path.DirectorySeparatorChar)), c_albumArtFileNames, dirArtist, dirAlbum);
 					previousDirectoryName = directoryName;
 				}
 				#endregion
@@ -226,7 +226,7 @@ namespace S9PalCommon.ArtistLibrary
 		void ImportAlbumArtFromDirectory(string directoryToSearch, string albumArtFileNames, Artist artist, Album album)
 		{
 			string[] files;
-			DirectoryInfo savedAlbumArtDirectory = new DirectoryInfo(Global.ArtistLibrary.LibraryDirectory + "\\" + Helper.RemoveInvalidFileNameCharacters(artist.Name) + "\\" + Helper.RemoveInvalidFileNameCharacters(album.Name));
+			DirectoryInfo savedAlbumArtDirectory = new DirectoryInfo(Global.ArtistLibrary.LibraryDirectory + Path.DirectorySeparatorChar + Helper.RemoveInvalidFileNameCharacters(artist.Name) + Path.DirectorySeparatorChar + Helper.RemoveInvalidFileNameCharacters(album.Name));
 
 			if (!savedAlbumArtDirectory.Exists)
 				savedAlbumArtDirectory.Create();
@@ -242,7 +242,7 @@ namespace S9PalCommon.ArtistLibrary
 				if (!DoesAlbumArtExist(hashValue, artist, album))
 				{
 					string filename;
-					filename = savedAlbumArtDirectory.ToString() + "\\" + Global.ArtistLibrary.AlbumArtPrefix + hashValue + Global.ArtistLibrary.AlbumArtExtension;
+					filename = savedAlbumArtDirectory.ToString() + Path.DirectorySeparatorChar + Global.ArtistLibrary.AlbumArtPrefix + hashValue + Global.ArtistLibrary.AlbumArtExtension;
 
 					System.IO.File.Delete(filename);
 
@@ -275,7 +275,7 @@ namespace S9PalCommon.ArtistLibrary
 
 			hashValue = Helper.GetHashValue(picData);
 
-			savedAlbumArtDirectory = new DirectoryInfo(Global.ArtistLibrary.LibraryDirectory + "\\" + Helper.RemoveInvalidFileNameCharacters(artist.Name) + "\\" + Helper.RemoveInvalidFileNameCharacters(album.Name));
+			savedAlbumArtDirectory = new DirectoryInfo(Global.ArtistLibrary.LibraryDirectory + Path.DirectorySeparatorChar + Helper.RemoveInvalidFileNameCharacters(artist.Name) + Path.DirectorySeparatorChar + Helper.RemoveInvalidFileNameCharacters(album.Name));
 
 			if (!savedAlbumArtDirectory.Exists)
 				savedAlbumArtDirectory.Create();
@@ -287,7 +287,7 @@ namespace S9PalCommon.ArtistLibrary
 					using (MemoryStream ms = new MemoryStream(picData))
 					using (Image image = Image.FromStream(ms))
 					{
-						image.Save(savedAlbumArtDirectory.ToString() + "\\" + Global.ArtistLibrary.AlbumArtPrefix + hashValue + Global.ArtistLibrary.AlbumArtExtension, System.Drawing.Imaging.ImageFormat.Jpeg);
+						image.Save(savedAlbumArtDirectory.ToString() + Path.DirectorySeparatorChar + Global.ArtistLibrary.AlbumArtPrefix + hashValue + Global.ArtistLibrary.AlbumArtExtension, System.Drawing.Imaging.ImageFormat.Jpeg);
 					}
 
 					artist.Albums[album.Name].AlbumArt.Add(new AlbumArt(hashValue));
