@@ -33,11 +33,9 @@ public class ProgramTests
     [Fact]
     public void StartShowsThePluginTabAndTheCrawlerJob()
     {
-        TabControl tabs = ProgramFixture.Find<TabControl>(program.Form, "mainTabControl");
-        Assert.Equal(new[] { "Artist Photos" }, tabs.TabPages.Cast<TabPage>().Select(t => t.Text));
-        JobManagerControl jobManager = ProgramFixture.Find<JobManagerControl>(program.Form, "jobManagerControl");
-        Assert.Contains(jobManager.Controls.OfType<JobViewerControl>(), j => j.Worker.Name == "Last.fm Photo Crawler");
-        Assert.True(Global.Settings.PluginComponentEnabled["LastFMPhotoCrawler.LastFMPhotoCrawler"]);
+        Assert.Equal(new[] { "Artist Photos" }, program.StartTabs);
+        Assert.Equal(new[] { "Last.fm Photo Crawler" }, program.StartJobs);
+        Assert.True(Global.Settings.PluginComponentEnabled["LastFMPhotoCrawler.ArtistPhotosControl"]);
     }
 
     [Fact]
@@ -164,7 +162,7 @@ public class ProgramTests
         click("stopPictureBox");
         ProgramFixture.WaitFor(() => jobManager.JobCount == 2);
         Assert.Equal("Job 2 of 2", jobsLabel.Text);
-        Assert.Equal(WorkerStatus.Stopped, workers[2].Status);
+        ProgramFixture.WaitFor(() => workers[2].Status == WorkerStatus.Stopped);
         program.OnUI(() => program.Form.Controls.Remove(jobManager));
         workers[0].Stop();
         workers[1].Stop();

@@ -23,6 +23,7 @@ public sealed class ProgramFixture : IDisposable
     public static readonly string RepositoryDirectory = FindRepositoryDirectory();
     public readonly string WorkDirectory = Path.Combine(Path.GetTempPath(), "s9pal-tests-" + Guid.NewGuid().ToString("N"));
     public readonly MemoryAppender Log = new MemoryAppender();
+    public string[] StartTabs, StartJobs;
     Process lastFM;
 
     public ProgramFixture()
@@ -36,6 +37,13 @@ public sealed class ProgramFixture : IDisposable
 
         Start(() => AppDomain.CurrentDomain.ExecuteAssembly(typeof(MainForm).Assembly.Location));
         log4net.Config.BasicConfigurator.Configure(Log);
+        Form.Invoke(new MethodInvoker(() =>
+        {
+            StartTabs = Find<TabControl>(Form, "mainTabControl").TabPages.Cast<TabPage>().Select(t => t.Text).ToArray();
+            StartJobs = Find<JobManagerControl>(Form, "jobManagerControl").Controls.OfType<JobViewerControl>().Select(j => j.Worker.Name).ToArray();
+        }));
+        // Later plug-in reloads start no whole-library crawl of their own, which would race the tests.
+        S9Pal.Global.Settings.PluginComponentEnabled["LastFMPhotoCrawler.LastFMPhotoCrawler"] = false;
     }
 
     public MainForm Form
@@ -55,7 +63,7 @@ public sealed class ProgramFixture : IDisposable
         thread.SetApartmentState(ApartmentState.STA);
         thread.IsBackground = true;
         thread.Start();
-        WaitFor(() => Form != null && Form.IsHandleCreated && Form.Visible);
+        WaitFor(() => Form != null && Form.InvokeRequired);
     }
 
     public void OnUI(Action action)
@@ -89,8 +97,9 @@ public sealed class ProgramFixture : IDisposable
     public Library EmptyLibrary()
     {
         S9PalCommon.Global.ArtistLibrary.Artists.Clear();
-        if (Directory.Exists("Library"))
-            Directory.Delete("Library", true);
+        // The folder itself stays, as the plug-in's watcher watches it.
+        foreach (string directory in Directory.GetDirectories("Library"))
+            Directory.Delete(directory, true);
         File.Delete("artistlibrary.dat");
         return S9PalCommon.Global.ArtistLibrary;
     }

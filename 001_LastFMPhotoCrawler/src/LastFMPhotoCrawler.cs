@@ -247,9 +247,9 @@ namespace LastFMPhotoCrawler
                     if (!Directory.Exists(artistDirectory))
                         Directory.CreateDirectory(artistDirectory);
 
+                    artist.Photos.Add(artistPhoto);
                     WebClient webClient = new WebClient();
                     webClient.DownloadFileAsync(new Uri(location), destination);
-                    artist.Photos.Add(artistPhoto);
                 }
                 else if (ext.CompareTo(".png") == 0 || ext.CompareTo(".gif") == 0)
                 {
@@ -257,10 +257,10 @@ namespace LastFMPhotoCrawler
                     artistPhoto.LocalFileName = sourceFileName + ".jpg";
                     PhotoBeingDownloadedToken photoBeingDownloadedToken = new PhotoBeingDownloadedToken(artistPhoto,
                         artist.Name);
+                    artist.Photos.Add(artistPhoto);
                     WebClient webClient = new WebClient();
                     webClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(this.webClient_DownloadDataCompleted);
                     webClient.DownloadDataAsync(new Uri(location), photoBeingDownloadedToken);
-                    artist.Photos.Add(artistPhoto);
                 }
 
                 Thread.Sleep(Global.Settings.HTTPSleepTime);
