@@ -115,7 +115,7 @@ public class CrawlerTests
             Assert.True(File.Exists(Path.Combine(mountPoint, marked.DeviceFileName)));
             Assert.False(marked.NeedsToBeUpdated);
             Assert.True(unmarked.NeedsToBeUpdated);
-            Assert.False(Directory.GetFiles(Path.Combine(mountPoint, "Photos", "Beta")).Any(f => f.EndsWith("b2.jpg")));
+            Assert.False(File.Exists(Path.Combine(mountPoint, "Photos", "Beta", "b2.jpg")));
         }
         finally
         {

@@ -85,7 +85,7 @@ public class ProgramTests
 
         Global.Settings.PluginComponentEnabled[key] = true;
         program.OnUI(() => { program.Form.PurgePlugins(); program.Form.LoadPlugins(); });
-        Assert.Equal(1, tabs.TabPages.Count);
+        Assert.Single(tabs.TabPages);
     }
 
     [Fact]
