@@ -105,10 +105,7 @@ public class ProgramTests
         });
 
         program.Form.BeginInvoke(new MethodInvoker(() => ProgramFixture.Find<Button>(settings, "okButton").PerformClick()));
-        Form messageBox = null;
-        ProgramFixture.WaitFor(() => (messageBox = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null);
-        Assert.Contains("Invalid custom library directory", messageBox.Controls.Cast<Control>().Select(c => c.Text).Concat(new[] { messageBox.Text, GetMessage(messageBox) }).Aggregate((a, b) => a + b));
-        program.OnUI(() => messageBox.Close());
+        Assert.Equal("Invalid custom library directory. Please enter a valid directory.", program.CloseMessageBox());
         Assert.Same(oldFolder, Global.Settings.CustomLibraryDirectory);
 
         program.OnUI(() =>
@@ -124,10 +121,25 @@ public class ProgramTests
         Assert.Equal(42, Helper.DeserializeObject<LastFMPhotoCrawler.LastFMPhotoCrawlerSettings>(S9PalCommon.Global.SettingsDirectoryPath + "LastFMPhotoCrawlerSettings.dat").JPEGConversionQuality);
     }
 
-    static string GetMessage(Form messageBox)
+    [Fact]
+    public void UpdateLibraryAndSyncWithoutPlayerOrFolderSaySoAndStartNothing()
     {
-        FieldInfo field = messageBox.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-        return field == null ? "" : (string)field.GetValue(messageBox);
+        int jobsAdded = 0;
+        ProgramFixture.Find<JobManagerControl>(program.Form, "jobManagerControl").ControlAdded += (sender, e) => jobsAdded++;
+        Action<string> click = name => program.Form.BeginInvoke(new MethodInvoker(() => ProgramFixture.Find<Button>(program.Form, name).PerformClick()));
+
+        Global.Settings.PullLibraryFromDevice = true;
+        click("updateLibraryButton");
+        Assert.Equal("The player is not connected.", program.CloseMessageBox());
+        click("syncButton");
+        Assert.Equal("The player is not connected.", program.CloseMessageBox());
+        Assert.Equal("Player not connected", ProgramFixture.Find<Label>(program.Form, "deviceStatusLabel").Text);
+
+        Global.Settings.PullLibraryFromDevice = false;
+        Global.Settings.CustomLibraryDirectory = null;
+        click("updateLibraryButton");
+        Assert.Equal("No custom library folder is chosen. Choose one in Settings.", program.CloseMessageBox());
+        Assert.Equal(0, jobsAdded);
     }
 
     [Fact]

@@ -81,6 +81,16 @@ public sealed class ProgramFixture : IDisposable
         typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
     }
 
+    /// <summary>Waits for a message box, closes it and returns its text.</summary>
+    public string CloseMessageBox()
+    {
+        Form messageBox = null;
+        WaitFor(() => (messageBox = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null);
+        string text = (string)messageBox.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(messageBox);
+        OnUI(() => messageBox.Close());
+        return text;
+    }
+
     public static void WaitFor(Func<bool> condition)
     {
         for (int i = 0; i < 300 && !condition(); i++)
