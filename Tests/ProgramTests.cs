@@ -168,6 +168,9 @@ public class ProgramTests
 
         click("pauseResumePictureBox");
         ProgramFixture.WaitFor(() => workers[2].Status == WorkerStatus.Paused);
+        // Lets the paused worker's thread end first: Worker.Start while it still runs its status
+        // handlers would have that thread mark the resumed worker Finished.
+        Thread.Sleep(500);
         click("pauseResumePictureBox");
         Assert.Equal(WorkerStatus.Active, workers[2].Status);
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using log4net.Appender;
@@ -91,11 +92,11 @@ public sealed class ProgramFixture : IDisposable
         return text;
     }
 
-    public static void WaitFor(Func<bool> condition)
+    public static void WaitFor(Func<bool> condition, [CallerLineNumber] int line = 0)
     {
         for (int i = 0; i < 300 && !condition(); i++)
             Thread.Sleep(100);
-        Assert.True(condition());
+        Assert.True(condition(), "Waited in vain at line " + line);
     }
 
     public bool Logged(string message)

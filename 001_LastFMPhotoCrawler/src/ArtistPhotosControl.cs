@@ -17,7 +17,9 @@ namespace LastFMPhotoCrawler
         private Label artistNameLabel;
         private Button crawlButton;
         private FlowLayoutPanel photosPanel;
+        private Timer retryTimer;
         private ArtistPhotoWatcher watcher;
+        private bool retrying;
 
         public ArtistPhotosControl(ArtistPhotoWatcher watcher)
         {
@@ -26,7 +28,6 @@ namespace LastFMPhotoCrawler
             this.watcher = watcher;
             this.watcher.ArtistPhotoChanged += watcher_ArtistPhotoChanged;
             S9PalCommon.Global.SelectedArtistChanged += Global_SelectedArtistChanged;
-            ShowPhotos();
         }
 
         public string DisplayTitle
@@ -37,11 +38,18 @@ namespace LastFMPhotoCrawler
             }
         }
 
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            ShowPhotos();
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
                 S9PalCommon.Global.SelectedArtistChanged -= Global_SelectedArtistChanged;
+                retryTimer.Dispose();
                 watcher.ArtistPhotoChanged -= watcher_ArtistPhotoChanged;
                 watcher.Dispose();
             }
@@ -53,6 +61,7 @@ namespace LastFMPhotoCrawler
             this.artistNameLabel = new System.Windows.Forms.Label();
             this.crawlButton = new System.Windows.Forms.Button();
             this.photosPanel = new System.Windows.Forms.FlowLayoutPanel();
+            this.retryTimer = new System.Windows.Forms.Timer();
             this.SuspendLayout();
             // 
             // artistNameLabel
@@ -80,6 +89,11 @@ namespace LastFMPhotoCrawler
             this.photosPanel.Name = "photosPanel";
             this.photosPanel.Size = new System.Drawing.Size(394, 265);
             // 
+            // retryTimer
+            // 
+            this.retryTimer.Interval = 1000;
+            this.retryTimer.Tick += new System.EventHandler(this.retryTimer_Tick);
+            // 
             // ArtistPhotosControl
             // 
             this.Controls.Add(this.artistNameLabel);
@@ -97,8 +111,9 @@ namespace LastFMPhotoCrawler
             while (photosPanel.Controls.Count > 0)
             {
                 PictureBox pictureBox = (PictureBox)photosPanel.Controls[0];
+                Image image = pictureBox.Image;
                 pictureBox.Dispose();
-                pictureBox.Image.Dispose();
+                image.Dispose();
             }
 
             artistNameLabel.Text = (artist == null) ? "No artist selected" : artist.Name;
@@ -113,18 +128,18 @@ namespace LastFMPhotoCrawler
             {
                 string fileName = Path.Combine(artistDirectory, photo.LocalFileName);
 
-                if (!File.Exists(fileName))
-                    continue;
-
-                // Read into memory, so the file stays free; a photo still being written is skipped
-                // until the watcher reports it again.
+                // Read into memory, so the file stays free. A photo not landed yet or still being
+                // written is shown when the watcher reports it, or by one retry a second later, as
+                // the watcher can miss a photo written just after its artist's folder was made.
                 Image image;
                 try
                 {
                     image = Image.FromStream(new MemoryStream(File.ReadAllBytes(fileName)));
                 }
-                catch (ArgumentException)
+                catch (Exception ex) when (ex is IOException || ex is ArgumentException)
                 {
+                    if (!retrying)
+                        retryTimer.Start();
                     continue;
                 }
 
@@ -136,8 +151,12 @@ namespace LastFMPhotoCrawler
             }
         }
 
+        // A control with no window yet shows the photos when it gets one.
         void ShowPhotosOnUIThread()
         {
+            if (!IsHandleCreated)
+                return;
+
             if (InvokeRequired)
                 BeginInvoke(new MethodInvoker(ShowPhotos));
             else
@@ -153,6 +172,14 @@ namespace LastFMPhotoCrawler
         {
             if (e.artist == S9PalCommon.Global.SelectedArtist)
                 ShowPhotosOnUIThread();
+        }
+
+        private void retryTimer_Tick(object sender, EventArgs e)
+        {
+            retryTimer.Stop();
+            retrying = true;
+            ShowPhotos();
+            retrying = false;
         }
 
         private void crawlButton_Click(object sender, EventArgs e)

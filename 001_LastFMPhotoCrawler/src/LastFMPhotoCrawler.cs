@@ -243,11 +243,11 @@ namespace LastFMPhotoCrawler
 
                     artistPhoto.SourceFileID = sourceFileName;
                     artistPhoto.LocalFileName = sourceFileName + ".jpg";
+                    artist.Photos.Add(artistPhoto);
 
                     if (!Directory.Exists(artistDirectory))
                         Directory.CreateDirectory(artistDirectory);
 
-                    artist.Photos.Add(artistPhoto);
                     WebClient webClient = new WebClient();
                     webClient.DownloadFileAsync(new Uri(location), destination);
                 }
@@ -255,9 +255,9 @@ namespace LastFMPhotoCrawler
                 {
                     artistPhoto.SourceFileID = sourceFileName;
                     artistPhoto.LocalFileName = sourceFileName + ".jpg";
+                    artist.Photos.Add(artistPhoto);
                     PhotoBeingDownloadedToken photoBeingDownloadedToken = new PhotoBeingDownloadedToken(artistPhoto,
                         artist.Name);
-                    artist.Photos.Add(artistPhoto);
                     WebClient webClient = new WebClient();
                     webClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(this.webClient_DownloadDataCompleted);
                     webClient.DownloadDataAsync(new Uri(location), photoBeingDownloadedToken);
