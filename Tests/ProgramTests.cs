@@ -22,8 +22,11 @@ public class ProgramTests
     /// <summary>Runs until stopped; pauses when asked to.</summary>
     class WaitingWorker : Worker
     {
+        public Thread WorkThread;
+
         protected override void OnStart()
         {
+            WorkThread = Thread.CurrentThread;
             while (Status == WorkerStatus.Active)
                 Thread.Sleep(10);
             Status = (Status == WorkerStatus.Pausing) ? WorkerStatus.Paused : WorkerStatus.Stopped;
@@ -168,9 +171,8 @@ public class ProgramTests
 
         click("pauseResumePictureBox");
         ProgramFixture.WaitFor(() => workers[2].Status == WorkerStatus.Paused);
-        // Lets the paused worker's thread end first: Worker.Start while it still runs its status
-        // handlers would have that thread mark the resumed worker Finished.
-        Thread.Sleep(500);
+        // Worker.Start while the paused thread still runs would have that thread mark it Finished.
+        workers[2].WorkThread.Join();
         click("pauseResumePictureBox");
         Assert.Equal(WorkerStatus.Active, workers[2].Status);
 
