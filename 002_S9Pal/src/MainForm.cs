@@ -167,12 +167,7 @@ namespace S9Pal
 				foreach (Worker worker in plugin.Instance.Workers)
 				{
 					if (IsPluginComponentEnabled(worker))
-					{
-						JobViewerControl job = new JobViewerControl(worker);
-						pluginJobs.Add(job);
-						jobManagerControl.AddJob(job);
-						worker.Start();
-					}
+						StartPluginJob(worker);
 				}
 
 				foreach (Syncer syncer in plugin.Instance.Syncers)
@@ -199,6 +194,17 @@ namespace S9Pal
 			syncers.Clear();
 
 			Global.Plugins.ClosePlugins();
+		}
+
+		/// <summary>
+		/// Shows a plug-in's worker or syncer as a job, kept for PurgePlugins, and starts it.
+		/// </summary>
+		void StartPluginJob(Worker worker)
+		{
+			JobViewerControl job = new JobViewerControl(worker);
+			pluginJobs.Add(job);
+			jobManagerControl.AddJob(job);
+			worker.Start();
 		}
 
 		/// <summary>
@@ -313,12 +319,7 @@ namespace S9Pal
 			foreach (Syncer syncer in syncers)
 			{
 				if (syncer.Status != WorkerStatus.Active)
-				{
-					JobViewerControl job = new JobViewerControl(syncer);
-					pluginJobs.Add(job);
-					jobManagerControl.AddJob(job);
-					syncer.Start();
-				}
+					StartPluginJob(syncer);
 			}
 		}
 
