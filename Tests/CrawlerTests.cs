@@ -72,12 +72,18 @@ public class CrawlerTests
         Assert.Equal("Beta", Global.Settings.ResumeArtist.Name);
         Assert.Equal("Beta", Helper.DeserializeObject<LastFMPhotoCrawlerSettings>(S9PalCommon.Global.SettingsDirectoryPath + "LastFMPhotoCrawlerSettings.dat").ResumeArtist.Name);
 
-        LastFMPhotoCrawler.LastFMPhotoCrawler resumed = new LastFMPhotoCrawler.LastFMPhotoCrawler();
-        string firstArtist = null;
-        resumed.ProgressChanged += (sender, e) => { if (firstArtist == null) firstArtist = resumed.CurrentItemName; };
-        resumed.Start();
-        ProgramFixture.WaitFor(() => resumed.Status == WorkerStatus.Finished);
-        Assert.Equal("Beta", firstArtist);
+        string FirstArtistOfAPass()
+        {
+            LastFMPhotoCrawler.LastFMPhotoCrawler crawler = new LastFMPhotoCrawler.LastFMPhotoCrawler();
+            string firstArtist = null;
+            crawler.ProgressChanged += (sender, e) => { if (firstArtist == null) firstArtist = crawler.CurrentItemName; };
+            crawler.Start();
+            ProgramFixture.WaitFor(() => crawler.Status == WorkerStatus.Finished);
+            return firstArtist;
+        }
+        Assert.Equal("Beta", FirstArtistOfAPass());
+        // The resumed pass ran to its end, so the next one starts at the first artist again.
+        Assert.Equal("Alpha", FirstArtistOfAPass());
     }
 
     [Fact]
@@ -91,6 +97,8 @@ public class CrawlerTests
         program.OnUI(() => ProgramFixture.Find<Button>(tab, "crawlButton").PerformClick());
         ProgramFixture.WaitFor(() => photos.Controls.Count == 1);
         Assert.Equal(new[] { "b1" }, PhotoIDs(library.Artists["Beta"]));
+        ProgramFixture.WaitFor(() => File.Exists("artistlibrary.dat"));
+        Assert.Equal(new[] { "b1" }, PhotoIDs(Helper.DeserializeObject<Library>("artistlibrary.dat").Artists["Beta"]));
     }
 
     [Fact]

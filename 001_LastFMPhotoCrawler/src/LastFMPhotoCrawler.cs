@@ -101,6 +101,7 @@ namespace LastFMPhotoCrawler
                 }
             }
 
+            Global.Settings.ResumeArtist = null;
             Status = WorkerStatus.Finished;
         }
 
@@ -109,6 +110,7 @@ namespace LastFMPhotoCrawler
         {
             ItemCount = Global.Settings.PhotosToDownloadPerPass;
             PullPhotosByArtist(singleArtist, Global.Settings.PhotosToDownloadPerPass, Global.Settings.MaxPhotosPerArtist);
+            S9PalCommon.Global.ArtistLibrary.SaveLibrary();
             if (Status == WorkerStatus.Stopping ||
                     Status == WorkerStatus.Pausing)
                     Status = WorkerStatus.Stopped;
