@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
@@ -99,6 +100,13 @@ public class CrawlerTests
         Assert.Equal(new[] { "b1" }, PhotoIDs(library.Artists["Beta"]));
         ProgramFixture.WaitFor(() => File.Exists("artistlibrary.dat"));
         Assert.Equal(new[] { "b1" }, PhotoIDs(Helper.DeserializeObject<Library>("artistlibrary.dat").Artists["Beta"]));
+
+        // A photo page that is gone by the time it is read is passed over.
+        LastFMPhotoCrawler.LastFMPhotoCrawler crawler = new LastFMPhotoCrawler.LastFMPhotoCrawler(library.Artists["Alpha"]);
+        crawler.ProgressChanged += (sender, e) => File.Delete(Path.Combine(program.WorkDirectory, "lastfm", "Alpha", "a1.jpg"));
+        crawler.Start();
+        ProgramFixture.WaitFor(() => crawler.Status == WorkerStatus.Finished);
+        Assert.Equal(new[] { "a2", "a3" }, PhotoIDs(library.Artists["Alpha"]));
     }
 
     [Fact]
@@ -124,6 +132,14 @@ public class CrawlerTests
             Assert.False(marked.NeedsToBeUpdated);
             Assert.True(unmarked.NeedsToBeUpdated);
             Assert.False(File.Exists(Path.Combine(mountPoint, "Photos", "Beta", "b2.jpg")));
+
+            // A player that takes no writes shows the error and stops the syncer, and S9Pal goes on.
+            marked.NeedsToBeUpdated = true;
+            Process.Start("mount", "-o remount,ro \"" + mountPoint + "\"").WaitForExit();
+            ArtistPhotoSyncer failing = new ArtistPhotoSyncer();
+            failing.Start();
+            program.CloseMessageBox();
+            ProgramFixture.WaitFor(() => failing.Status == WorkerStatus.Stopped);
         }
         finally
         {

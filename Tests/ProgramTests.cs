@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -58,6 +59,13 @@ public class ProgramTests
 
         Assert.Equal(new object[] { "Alpha", "Beta" }, artists.Items.Cast<object>());
         Assert.Same(S9PalCommon.Global.ArtistLibrary.Artists["Beta"], S9PalCommon.Global.SelectedArtist);
+
+        // A cover that can't be read fails the update: the error is shown, the job stops and S9Pal goes on.
+        Process.Start("ln", "-s missing.jpg \"" + Path.Combine(music, "cover.jpg") + "\"").WaitForExit();
+        program.Form.BeginInvoke(new MethodInvoker(() => ProgramFixture.Find<Button>(program.Form, "updateLibraryButton").PerformClick()));
+        Assert.Contains("cover.jpg", program.CloseMessageBox());
+        Worker updater = ProgramFixture.Find<JobManagerControl>(program.Form, "jobManagerControl").Controls.OfType<JobViewerControl>().Last().Worker;
+        ProgramFixture.WaitFor(() => updater.Status == WorkerStatus.Stopped);
     }
 
     [Fact]
@@ -180,9 +188,22 @@ public class ProgramTests
         ProgramFixture.WaitFor(() => jobManager.JobCount == 2);
         Assert.Equal("Job 2 of 2", jobsLabel.Text);
         ProgramFixture.WaitFor(() => workers[2].Status == WorkerStatus.Stopped);
+
+        // A job before the shown one goes: stop job 1, then page to job 2 before it is removed.
+        WaitingWorker added = new WaitingWorker();
+        program.OnUI(() => { jobManager.AddJob(new JobViewerControl(added)); added.Start(); });
+        click("nextPictureBox");
+        program.OnUI(() =>
+        {
+            ProgramFixture.Click(ProgramFixture.Find<PictureBox>(jobManager, "stopPictureBox"));
+            ProgramFixture.Click(ProgramFixture.Find<PictureBox>(jobManager, "nextPictureBox"));
+        });
+        ProgramFixture.WaitFor(() => jobManager.JobCount == 2);
+        Assert.Equal("Job 1 of 2", jobsLabel.Text);
+        Assert.Equal(new[] { true, false }, jobManager.Controls.OfType<JobViewerControl>().Select(j => j.Visible));
         program.OnUI(() => program.Form.Controls.Remove(jobManager));
-        workers[0].Stop();
         workers[1].Stop();
+        added.Stop();
     }
 
     [Fact]

@@ -226,7 +226,16 @@ namespace LastFMPhotoCrawler
                 if (singleArtist != null)
                     CurrentItemNumber++;
 
-                string html = GetHTMLFromURL("http://www.last.fm/music/" + SanitizeLastFMArtistName(artist.Name) + artistPhotoPageLinks.ElementAt(i));
+                string html;
+                try
+                {
+                    html = GetHTMLFromURL("http://www.last.fm/music/" + SanitizeLastFMArtistName(artist.Name) + artistPhotoPageLinks.ElementAt(i));
+                }
+                catch (WebException)
+                {
+                    S9PalCommon.Global.Logger.Info("Could not load Last.fm photo page \"" + artistPhotoPageLinks[i] + "\" for artist \"" + artist.Name + "\".");
+                    continue;
+                }
 
                 Regex regex = new Regex("<div id=\"view\">.*</div><!-- #view -->", RegexOptions.Singleline);
                 Match match = regex.Match(html);
@@ -236,7 +245,8 @@ namespace LastFMPhotoCrawler
                 match = regex.Match(html);
                 string location = match.ToString();
 
-                string ext = location.Substring(location.LastIndexOf("."));
+                // A page without an image address has no extension, and the photo is passed over.
+                string ext = match.Success ? location.Substring(location.LastIndexOf(".")) : "";
                 if (ext.CompareTo(".jpg") == 0 || ext.CompareTo(".jpeg") == 0)
                 {
                     string artistDirectory = S9PalCommon.Global.ArtistLibrary.LibraryDirectory + Path.DirectorySeparatorChar +
@@ -347,13 +357,14 @@ namespace LastFMPhotoCrawler
                 string artistDirectory = S9PalCommon.Global.ArtistLibrary.LibraryDirectory + Path.DirectorySeparatorChar +
                         Helper.RemoveInvalidFileNameCharacters(token.artistName);
                 string destination = artistDirectory + Path.DirectorySeparatorChar + token.artistPhoto.LocalFileName;
-                MemoryStream ms = new MemoryStream(e.Result);
-                Image image = new Bitmap(ms);
+                using (MemoryStream ms = new MemoryStream(e.Result))
+                using (Image image = new Bitmap(ms))
+                {
+                    if (!Directory.Exists(artistDirectory))
+                        Directory.CreateDirectory(artistDirectory);
 
-                if (!Directory.Exists(artistDirectory))
-                    Directory.CreateDirectory(artistDirectory);
-
-                SaveImageAsJpeg(image, destination, Global.Settings.JPEGConversionQuality);
+                    SaveImageAsJpeg(image, destination, Global.Settings.JPEGConversionQuality);
+                }
             }
         }
     }

@@ -79,10 +79,12 @@ namespace S9Pal
 
         private void browseButton_Click(object sender, EventArgs e)
         {
-            FolderBrowserDialog dialog = new FolderBrowserDialog();
-            // Cancelling the dialog leaves the typed path as it was.
-            if (dialog.ShowDialog() == DialogResult.OK)
-                customLibraryPathTextBox.Text = dialog.SelectedPath;
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog())
+            {
+                // Cancelling the dialog leaves the typed path as it was.
+                if (dialog.ShowDialog() == DialogResult.OK)
+                    customLibraryPathTextBox.Text = dialog.SelectedPath;
+            }
         }
 
         private void pullLibraryFromDeviceCheckBox_CheckedChanged(object sender, EventArgs e)

@@ -195,10 +195,18 @@ namespace S9Pal
 		{
 			if (e.Control is JobViewerControl)
 			{
-				jobs.Remove((JobViewerControl)e.Control);
-				// Clamps the index after removal: removing the last of three jobs while index 2 is
-				// shown moves to index 1. An empty list goes to -1, and DisplayJob then does
-				// nothing.
+				JobViewerControl job = (JobViewerControl)e.Control;
+				int index = jobs.IndexOf(job);
+				jobs.Remove(job);
+				job.Worker.StatusChanged -= Worker_StatusChanged;
+				// Keeps the shown job when one before it goes: removing job 1 while job 2 of 3 is
+				// shown shows that job as job 1 of 2. Then clamps the index: removing the last of
+				// three jobs while index 2 is shown moves to index 1. An empty list goes to -1, and
+				// DisplayJob then does nothing.
+				if (index < CurrentDisplayedJob)
+				{
+					CurrentDisplayedJob--;
+				}
 				if (JobCount == 0)
 				{
 					CurrentDisplayedJob = -1;

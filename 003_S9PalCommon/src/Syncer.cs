@@ -59,7 +59,7 @@ namespace S9PalCommon
 				{
 					Global.Logger.Fatal(ex.ToString());
 					MessageBox.Show(ex.Message.ToString(), ex.GetType().ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
-					throw ex;
+					Status = WorkerStatus.Stopped;
 				}
 			}
 			catch (FileNotFoundException ex)
@@ -74,7 +74,7 @@ namespace S9PalCommon
 				{
 					Global.Logger.Fatal(ex.ToString());
 					MessageBox.Show(ex.Message.ToString(), ex.GetType().ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
-					throw ex;
+					Status = WorkerStatus.Stopped;
 				}
 			}
 			catch (System.Threading.ThreadAbortException)
@@ -86,7 +86,7 @@ namespace S9PalCommon
 			{
 				Global.Logger.Fatal(ex.ToString());
 				MessageBox.Show(ex.Message.ToString(), ex.GetType().ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
-				throw ex;
+				Status = WorkerStatus.Stopped;
 			}
 		}
 	}

@@ -196,7 +196,7 @@ namespace S9PalCommon
 			{
 				Global.Logger.Fatal(ex.ToString());
 				MessageBox.Show(ex.Message.ToString(), ex.GetType().ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
-				throw ex;
+				Status = WorkerStatus.Stopped;
 			}
 
 		}
