@@ -62,7 +62,7 @@ public class ProgramTests
 
         // A cover that can't be read fails the update: the error is shown, the job stops and S9Pal goes on.
         Process.Start("ln", "-s missing.jpg \"" + Path.Combine(music, "cover.jpg") + "\"").WaitForExit();
-        program.Form.BeginInvoke(new MethodInvoker(() => ProgramFixture.Find<Button>(program.Form, "updateLibraryButton").PerformClick()));
+        program.OnUI(() => ProgramFixture.Find<Button>(program.Form, "updateLibraryButton").PerformClick());
         Assert.Contains("cover.jpg", program.CloseMessageBox());
         Worker updater = ProgramFixture.Find<JobManagerControl>(program.Form, "jobManagerControl").Controls.OfType<JobViewerControl>().Last().Worker;
         ProgramFixture.WaitFor(() => updater.Status == WorkerStatus.Stopped);
