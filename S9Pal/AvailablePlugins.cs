@@ -33,8 +33,8 @@ namespace S9Pal
         /// <summary>
         /// Find plugin in list.
         /// </summary>
-        /// <param name="pluginNameOrPath">Name of plugin.</param>
-        public AvailablePlugin Find(string pluginNameOrPath)
+        /// <param name="pluginName">Name of plugin.</param>
+        public AvailablePlugin Find(string pluginName)
         {
             AvailablePlugin availablePlugin = null;
             foreach (AvailablePlugin element in this.List)
@@ -42,7 +42,7 @@ namespace S9Pal
                 // Only Instance.Name is compared, case-sensitively, and the first match wins, so a
                 // duplicate name hides later entries. Every stored entry needs a non-null
                 // Instance, and the method returns null when nothing matches.
-                if (element.Instance.Name.Equals(pluginNameOrPath))
+                if (element.Instance.Name.Equals(pluginName))
                 {
                     availablePlugin = element;
                     break;

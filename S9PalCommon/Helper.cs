@@ -22,20 +22,20 @@ namespace S9PalCommon
 
 				if (type == null)
 				{
-					string str = assemblyName.Split(new char[]
+					string assemblyShortName = assemblyName.Split(new char[]
 					{
 						','
 					}).FirstOrDefault<string>();
 
-					if (string.IsNullOrEmpty(str))
+					if (string.IsNullOrEmpty(assemblyShortName))
 						throw new InvalidOperationException("Cannot retrieve assembly name from string '" + assemblyName + "'");
 
 					Assembly matchingAssembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault((Assembly assembly) =>
 					{
-						return assembly.GetName().Name.Equals(str);
+						return assembly.GetName().Name.Equals(assemblyShortName);
 					});
 					if (matchingAssembly == null)
-						throw new InvalidOperationException("The requested assembly '" + str + "' was not found");
+						throw new InvalidOperationException("The requested assembly '" + assemblyShortName + "' was not found");
 
 					type = matchingAssembly.GetType(typeName);
 				}

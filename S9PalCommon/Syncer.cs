@@ -23,9 +23,9 @@ namespace S9PalCommon
 
 		public static void UpdateDrive()
 		{
-			foreach (string allDrives in Environment.GetLogicalDrives())
+			foreach (string driveName in Environment.GetLogicalDrives())
 			{
-				DriveInfo d = new DriveInfo(allDrives);
+				DriveInfo d = new DriveInfo(driveName);
 				FileInfo fi = new FileInfo(Path.Combine(d.RootDirectory.FullName, "DID.bin"));
 				if (fi.Exists)
 				{

@@ -41,7 +41,7 @@ namespace S9PalCommon.ArtistLibrary
 			string strArtist;
 			string strAlbum;
 			byte[] picData;
-			uint picYear;
+			uint albumYear;
 			Artist dirArtist;
 			Artist prevArtist = null;
 			Album dirAlbum;
@@ -167,7 +167,7 @@ namespace S9PalCommon.ArtistLibrary
 				if (strAlbum != null)
 					strAlbum = strAlbum.Trim();
 
-				picYear = tag.Year;
+				albumYear = tag.Year;
 
 				if (String.IsNullOrWhiteSpace(Helper.RemoveInvalidFileNameCharacters(strAlbum)))
 				{
@@ -177,7 +177,7 @@ namespace S9PalCommon.ArtistLibrary
 
 				if (!dirArtist.Albums.ContainsKey(strAlbum))
 				{
-					dirArtist.Albums.Add(strAlbum, new Album(strAlbum, picYear));
+					dirArtist.Albums.Add(strAlbum, new Album(strAlbum, albumYear));
 				}
 
 				dirAlbum = dirArtist.Albums[strAlbum];
