@@ -295,8 +295,7 @@ namespace LastFMPhotoCrawler
         // Replaces / and white spaces with "+" to make the artist name friendly for URL use.
         private string SanitizeLastFMArtistName(string artistName)
         {
-            string sanitized = Regex.Replace(artistName, @"[\\/ ]", "+");
-            return sanitized;
+            return Regex.Replace(artistName, @"[\\/ ]", "+");
         }
 
         // Method to get encoder infor - used in JPEG conversion

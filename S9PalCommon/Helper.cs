@@ -22,18 +22,12 @@ namespace S9PalCommon
 
 				if (type == null)
 				{
-					string assemblyShortName = assemblyName.Split(new char[]
-					{
-						','
-					}).FirstOrDefault<string>();
+					string assemblyShortName = assemblyName.Split(',').FirstOrDefault();
 
 					if (string.IsNullOrEmpty(assemblyShortName))
 						throw new InvalidOperationException("Cannot retrieve assembly name from string '" + assemblyName + "'");
 
-					Assembly matchingAssembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault((Assembly assembly) =>
-					{
-						return assembly.GetName().Name.Equals(assemblyShortName);
-					});
+					Assembly matchingAssembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(assembly => assembly.GetName().Name.Equals(assemblyShortName));
 					if (matchingAssembly == null)
 						throw new InvalidOperationException("The requested assembly '" + assemblyShortName + "' was not found");
 
@@ -79,8 +73,7 @@ namespace S9PalCommon
 		public static string GetHashValue(byte[] data)
 		{
 			MD5 md5 = new MD5CryptoServiceProvider();
-			string hashValue = ConvertByteArrayToString(md5.ComputeHash(data));
-			return hashValue;
+			return ConvertByteArrayToString(md5.ComputeHash(data));
 		}
 
 		public static string RemoveInvalidFileNameCharacters(string str)

@@ -44,7 +44,7 @@ namespace S9PalCommon
 			protected set
 			{
 				this.currentItemNumber = value;
-				this.Progress = (float)this.currentItemNumber / (float)this.itemCount;
+				this.Progress = (float)this.currentItemNumber / this.itemCount;
 			}
 		}
 
@@ -144,12 +144,7 @@ namespace S9PalCommon
 
 			this.Status = WorkerStatus.Active;
 
-			ThreadStart threadStart = new ThreadStart(delegate()
-			{
-				WorkThreadMethod();
-			});
-
-			Thread thread = new Thread(threadStart);
+			Thread thread = new Thread(WorkThreadMethod);
 			thread.IsBackground = true;
 			this.workerStatus = WorkerStatus.Active;
 			thread.Start();
